@@ -247,10 +247,10 @@ internal sealed class AaPanelApiClient : IAaPanelApi, IDisposable
 
             var call = new AaPanelCall("data", "getData", fields);
             var reply = await _channel.SendAsync(call, ct);
-            var page0 = read(call.Name, reply);
-            rows.AddRange(page0);
+            var pageRows = read(call.Name, reply);
+            rows.AddRange(pageRows);
 
-            if (page0.Count < PageSize)
+            if (pageRows.Count < PageSize)
             {
                 return rows;
             }

@@ -36,12 +36,12 @@ internal sealed class AaPanelEndpoint
             return null;
         }
 
-        Uri base_;
+        Uri baseAddress;
 
         // An address that cannot be built gives null here, not an exception.
         try
         {
-            base_ = PanelServerAddress.BaseUri(server, 7800);
+            baseAddress = PanelServerAddress.BaseUri(server, 7800);
         }
         catch (ArgumentException)
         {
@@ -49,7 +49,7 @@ internal sealed class AaPanelEndpoint
         }
 
         // Only the key's md5 is kept, never the key itself.
-        return new AaPanelEndpoint(base_, Md5Hex(server.AccessHash));
+        return new AaPanelEndpoint(baseAddress, Md5Hex(server.AccessHash));
     }
 
     /// <summary>Where the call for <paramref name="action"/> on panel <paramref name="route"/> is posted to.</summary>
