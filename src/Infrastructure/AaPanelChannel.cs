@@ -15,7 +15,7 @@ namespace Renrelia.Hostpanel.Plugins.AaPanel.Infrastructure;
 /// One answer the panel made to a signed call, worked out and nothing more: every way the call can go
 /// wrong, a redirect included, leaves this already a <see cref="AaPanelApiException"/> carrying the right
 /// failure kind, and what comes back is the body with the caller's place to read it from
-/// (<see cref="AaPanelReply"/>). What the body means is the managers' business.
+/// (<see cref="AaPanelReply"/>). What the body means is <see cref="AaPanelReplyReader"/>'s business.
 /// </summary>
 /// <remarks>
 /// A redirect is never treated as an answer: any HTTP 3xx is raised as
@@ -177,14 +177,12 @@ internal sealed class AaPanelChannel : IDisposable
     {
         // Each request is signed with the time it is built at, so every call carries its own
         // request_time.
-        var request = new HttpRequestMessage(HttpMethod.Post, _endpoint.ActionUri(call.Route, call.Action))
+        return new HttpRequestMessage(HttpMethod.Post, _endpoint.ActionUri(call.Route, call.Action))
         {
             // The signature fields go in the form body, ahead of the action's own fields.
             Content = new FormUrlEncodedContent([.. _endpoint.Sign(_timeProvider.GetUtcNow()), .. call.Arguments]),
             Headers = { Accept = { new MediaTypeWithQualityHeaderValue(JsonMediaType) } },
         };
-
-        return request;
     }
 
     private AaPanelApiException Failure(string action, int? status, PluginHttpFault fault)

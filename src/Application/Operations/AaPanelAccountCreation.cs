@@ -113,7 +113,7 @@ internal sealed class AaPanelAccountCreation
         }
 
         // When the panel made the FTP account along with the site, no second call is needed.
-        if (created.Value!.FtpCreated)
+        if (created.Value.FtpCreated)
         {
             LogCreated(context);
             return PanelCreateResult.Created(reference.Text);
