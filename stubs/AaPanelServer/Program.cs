@@ -18,6 +18,7 @@ var nextId = 1L;
 var gate = new object();
 
 const string SiteMissing = "Specified site does NOT exist";
+const string PhpVersionMissing = "Requested PHP version does NOT exist!";
 
 app.MapPost("/{route}", async (string route, string? action, HttpRequest request) =>
 {
@@ -64,7 +65,7 @@ app.MapPost("/{route}", async (string route, string? action, HttpRequest request
                 var domain = JsonDocument.Parse(Field("webname")).RootElement.GetProperty("domain").GetString()!;
                 if (!phpVersions.Contains(Field("version")))
                 {
-                    return Refused("Requested PHP version does NOT exist!");
+                    return Refused(PhpVersionMissing);
                 }
 
                 if (sites.Any(site => site.Name.Equals(domain, StringComparison.OrdinalIgnoreCase)))
@@ -99,7 +100,7 @@ app.MapPost("/{route}", async (string route, string? action, HttpRequest request
 
                 if (!phpVersions.Contains(Field("version")))
                 {
-                    return Refused("Requested PHP version does NOT exist!");
+                    return Refused(PhpVersionMissing);
                 }
 
                 moved.PhpVersion = Field("version");
